@@ -272,11 +272,15 @@ namespace CanvasChanger
             finally
             {
                 // The parse buffers are reset here, after output, whether or not writing failed.
-                // _svgWidth and _svgHeight are not reset, so a file without an svg size keeps the
-                // previous size.
+                // The size and an open gradient are reset too, so nothing is left for the next run.
                 _outputMiddle = new StringBuilder();
                 _svgVerify = new StringBuilder();
                 _ellipseCount = 0;
+                _svgWidth = 0.0;
+                _svgHeight = 0.0;
+                _gradient = Gradient.None;
+                _tmpGradientId = string.Empty;
+                _tmpGradientVal = new StringBuilder();
             }
         }
 
@@ -299,7 +303,7 @@ namespace CanvasChanger
                             // Only the last two characters are checked for the unit. Other units
                             // such as "px" or "%" fail the first parse and fall back to the
                             // default.
-                            if (reader.Value.Substring(reader.Value.Length - 2, 2) == "mm" && double.TryParse(reader.Value.Replace("mm", string.Empty), out width))
+                            if (reader.Value.EndsWith("mm") && double.TryParse(reader.Value.Replace("mm", string.Empty), out width))
                             {
                                 // 2.8346 はmmからポイントへの換算
                                 width = width * 2.8346;
@@ -318,7 +322,7 @@ namespace CanvasChanger
                         double height = CANVAS_DEFAULT_HEIGHT;
                         if (!double.TryParse(reader.Value, out height))
                         {
-                            if (reader.Value.Substring(reader.Value.Length - 2, 2) == "mm" && double.TryParse(reader.Value.Replace("mm", string.Empty), out height))
+                            if (reader.Value.EndsWith("mm") && double.TryParse(reader.Value.Replace("mm", string.Empty), out height))
                             {
                                 // 2.8346 はmmからポイントへの換算
                                 height = height * 2.8346;
@@ -379,8 +383,8 @@ namespace CanvasChanger
             }
 
             double num;
-            // Without an id, the declaration is still written, and it has no variable name.
-            if (string.IsNullOrEmpty(_tmpGradientId)) _svgVerify.AppendLine("linearGradient の id がありません。");
+            // Without an id, nothing of the gradient is written, and its stops are ignored.
+            if (string.IsNullOrEmpty(_tmpGradientId)) { _svgVerify.AppendLine("linearGradient の id がありません。"); this._gradient = Gradient.None; return; }
             if (!double.TryParse(x1, out num)) { _svgVerify.AppendLine("linearGradient の x1 が数値ではありません。x1=" + x1); x1 = "0"; }
             if (!double.TryParse(y1, out num)) { _svgVerify.AppendLine("linearGradient の y1 が数値ではありません。y1=" + y1); y1 = "0"; }
             if (!double.TryParse(x2, out num)) { _svgVerify.AppendLine("linearGradient の x2 が数値ではありません。x2=" + x2); x2 = "0"; }
@@ -433,7 +437,7 @@ namespace CanvasChanger
             }
 
             double num;
-            if (string.IsNullOrEmpty(_tmpGradientId)) _svgVerify.AppendLine("RadialGradient の id がありません。");
+            if (string.IsNullOrEmpty(_tmpGradientId)) { _svgVerify.AppendLine("RadialGradient の id がありません。"); this._gradient = Gradient.None; return; }
             if (!double.TryParse(cx, out num)) { _svgVerify.AppendLine("RadialGradient の cx が数値ではありません。cx=" + cx); cx = "0"; }
             if (!double.TryParse(cy, out num)) { _svgVerify.AppendLine("RadialGradient の cy が数値ではありません。cy=" + cy); cy = "0"; }
             if (!double.TryParse(rad, out num)) { _svgVerify.AppendLine("RadialGradient の r が数値ではありません。r=" + rad); rad = "0"; }
@@ -442,7 +446,7 @@ namespace CanvasChanger
             if (!string.IsNullOrEmpty(fx) && !double.TryParse(fx, out num)) { _svgVerify.AppendLine("RadialGradient の fx が数値ではありません。fx=" + fx); fx = string.Empty; }
             if (!string.IsNullOrEmpty(fy) && !double.TryParse(fy, out num)) { _svgVerify.AppendLine("RadialGradient の fy が数値ではありません。fy=" + fy); fy = string.Empty; }
 
-            _tmpGradientVal.AppendLine(string.Format(@"{0}var {1} = ctx.createRadialGradient({2},{3},0,{4},{5},{6});"
+            _tmpGradientVal.AppendLine(string.Format(@"{0}var {1} = ctx.createRadialGradient({4},{5},0,{2},{3},{6});"
                 , IDT, _tmpGradientId, cx, cy, (string.IsNullOrEmpty(fx) ? cx : fx), (string.IsNullOrEmpty(fy) ? cy : fy), rad));
         }
 
@@ -470,10 +474,9 @@ namespace CanvasChanger
                         foreach (string style in reader.Value.Split(';'))
                         {
                             string[] tmp = style.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
-                            // A style that repeats a key throws here, because Dictionary.Add does
-                            // not accept duplicates. Keys are matched exactly, including any
-                            // spaces around them.
-                            if (tmp.Length >= 2) dicStyleVal.Add(tmp[0], tmp[1]);
+                            // A repeated key takes the later value, as in CSS. Keys are matched
+                            // with the spaces around them trimmed.
+                            if (tmp.Length >= 2) dicStyleVal[tmp[0].Trim()] = tmp[1];
                         }
                         break;
                     default:
@@ -648,7 +651,7 @@ namespace CanvasChanger
             // 数値判定
             double testVal;
             if (!double.TryParse(cx, out testVal)) { _svgVerify.AppendLine("circle の cx が数値ではありません。cx=" + cx); cx = "0"; }
-            if (!double.TryParse(cy, out testVal)) { _svgVerify.AppendLine("circle の cy が数値ではありません。y=" + cy); cy = "0"; }
+            if (!double.TryParse(cy, out testVal)) { _svgVerify.AppendLine("circle の cy が数値ではありません。cy=" + cy); cy = "0"; }
             if (!double.TryParse(r, out testVal)) { _svgVerify.AppendLine("circle の r が数値ではありません。r=" + r); r = "0"; }
 
             _outputMiddle.AppendLine("    ctx.beginPath();");
@@ -895,7 +898,7 @@ namespace CanvasChanger
                         d = d.Replace(",", " ");
                         d = d.Replace("-", " -");
 
-                        if (d.ToLower().IndexOf("m") < 0) { _svgVerify.AppendLine("path data にコマンド m または M がありません。"); }
+                        if (d.ToLower().IndexOf("m") < 0) { _svgVerify.AppendLine("path data にコマンド m または M がありません。"); break; }
 
                         bool isAbsolute = false;
                         // If any uppercase M appears, the implicit command after the moveTo is
@@ -904,9 +907,12 @@ namespace CanvasChanger
 
                         // moveTo
                         int idx = 0;
-                        string tmpStr = string.Empty;
+                        int endPos = 0;
                         foreach (string item in d.Split(' '))
                         {
+                            // endPos is where this item ends in d, so the second number is found by
+                            // its place and not by its text.
+                            endPos += item.Length + 1;
                             double testVal;
                             if (double.TryParse(item, out testVal))
                             {
@@ -915,15 +921,9 @@ namespace CanvasChanger
 
                             if (idx >= 2)
                             {
-                                tmpStr = item;
+                                idx = endPos - 1;
                                 break;
                             }
-                        }
-
-                        Match matchPos = Regex.Match(d.ToLower(), tmpStr);
-                        if (matchPos.Success)
-                        {
-                            idx = matchPos.Index + matchPos.Length;
                         }
 
                         // The moveTo coordinates are the first two tokens after the first m or M.
@@ -1215,8 +1215,8 @@ namespace CanvasChanger
 
         /// <summary>
         /// Reads fill, stroke and stroke-width from a style value. These override any earlier
-        /// attributes of the same name, and later attributes override them in turn. Keys must match
-        /// exactly, with no spaces around them.
+        /// attributes of the same name, and later attributes override them in turn. Keys are matched
+        /// with the spaces around them trimmed.
         /// </summary>
         private void GetCanvasStyle(string readerValue, ref CanvasStyle cs)
         {
@@ -1226,7 +1226,7 @@ namespace CanvasChanger
 
                 // A cell without ":" gets no match here, unless its text equals one of the keys,
                 // in which case keyVal[1] throws.
-                switch (keyVal[0])
+                switch (keyVal[0].Trim())
                 {
                     case SvgAttribute.FILL:
                         cs.Fill = CreateFill(keyVal[1]);
@@ -1290,7 +1290,7 @@ namespace CanvasChanger
             modReader.Close();
 
             int svgStart = svgString.ToLower().IndexOf("<svg");
-            int svgEnd = svgString.ToLower().IndexOf("svg>");
+            int svgEnd = svgString.ToLower().LastIndexOf("svg>");
 
             string startEndValue = svgString.Substring(svgStart, (svgEnd - svgStart) + "svg>".Length);
             return new MemoryStream(Encoding.UTF8.GetBytes(startEndValue));

@@ -75,10 +75,10 @@ namespace CanvasChanger.Tests
         [Fact]
         public void ValueThatIsNotANumberIsLoggedAndWrittenAsZero()
         {
-            WindowDriver run = WindowDriver.Convert("<svg width=\"10\" height=\"10\"><circle cx=\"abc\" cy=\"2\" r=\"3\"/></svg>");
+            WindowDriver run = WindowDriver.Convert("<svg width=\"10\" height=\"10\"><circle cx=\"1\" cy=\"abc\" r=\"3\"/></svg>");
 
-            Assert.Contains("ctx.arc(0,2,3,0,Math.PI*2,false);", run.Html);
-            Assert.Equal("circle の cx が数値ではありません。cx=abc", run.Log.Trim());
+            Assert.Contains("ctx.arc(1,0,3,0,Math.PI*2,false);", run.Html);
+            Assert.Equal("circle の cy が数値ではありません。cy=abc", run.Log.Trim());
         }
 
         [Fact]
