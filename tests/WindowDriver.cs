@@ -72,7 +72,7 @@ namespace CanvasChanger.Tests
         }
 
         /// <summary>
-        /// Runs body on its own STA thread with a message loop, and fails if it does not end in time.
+        /// Runs body on its own STA thread, and fails if it does not end in time.
         /// </summary>
         public static void OnUiThread(Action body)
         {
