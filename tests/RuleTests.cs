@@ -9,7 +9,7 @@ namespace CanvasChanger.Tests
     {
         private static string Html(string svgBody, string svgSize = "width=\"10\" height=\"10\"")
         {
-            return WindowDriver.Convert("<svg " + svgSize + ">" + svgBody + "</svg>").Html.Replace("\r\n", "\n");
+            return WindowDriver.Convert("<svg " + svgSize + ">" + svgBody + "</svg>").Html;
         }
 
         [Theory]
@@ -42,7 +42,7 @@ namespace CanvasChanger.Tests
 
             Assert.Empty(run.MessageTitles);
             Assert.Equal("path data にコマンド m または M がありません。", run.Log.Trim());
-            Assert.Contains("ctx.beginPath();\n    ctx.stroke();\n    ctx.beginPath();\n    ctx.arc(1,2,3,", run.Html.Replace("\r\n", "\n"));
+            Assert.Contains("ctx.beginPath();\n    ctx.stroke();\n    ctx.beginPath();\n    ctx.arc(1,2,3,", run.Html);
         }
 
         [Theory]
@@ -56,7 +56,7 @@ namespace CanvasChanger.Tests
             Assert.Contains("Math.PI*2,false);\n    " + string.Join("\n    ", expected) + "\n    ctx.stroke();",
                 Html("<circle cx=\"1\" cy=\"2\" r=\"3\" " + attributes + "/>"));
         }
-    
+
         [Fact]
         public void GradientStops()
         {

@@ -118,7 +118,7 @@ namespace CanvasChanger.Tests
         private static string ReadAndDelete(string path)
         {
             if (!File.Exists(path)) return null;
-            string text = File.ReadAllText(path);
+            string text = File.ReadAllText(path).Replace("\r\n", "\n");
             File.Delete(path);
             return text;
         }
