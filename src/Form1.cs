@@ -492,6 +492,10 @@ namespace CanvasChanger
                 // gradient.
                 offset = "0";
             }
+            else if (offset.EndsWith("%") && double.TryParse(offset.TrimEnd('%'), out offsetVal))
+            {
+                offset = (offsetVal / 100).ToString();
+            }
             else if (!double.TryParse(offset, out offsetVal))
             {
                 _svgVerify.AppendLine(grad.ToString() + " の stop の offset が数値ではありません。offset=" + offset);
@@ -603,7 +607,7 @@ namespace CanvasChanger
             _outputMiddle.Append(cs.StrokeWidth);
             // ↓fill()で描画されてしまうのを修正
             _outputMiddle.AppendLine("    ctx.closePath();");
-            _outputMiddle.AppendLine("    ctx.stroke();");
+            if (cs.Stroke != null) _outputMiddle.AppendLine("    ctx.stroke();");
         }
 
         /// <summary>
@@ -659,7 +663,7 @@ namespace CanvasChanger
             _outputMiddle.Append(cs.Fill);
             _outputMiddle.Append(cs.Stroke);
             _outputMiddle.Append(cs.StrokeWidth);
-            _outputMiddle.AppendLine("    ctx.stroke();");
+            if (cs.Stroke != null) _outputMiddle.AppendLine("    ctx.stroke();");
         }
 
         /// <summary>
@@ -732,7 +736,7 @@ namespace CanvasChanger
             _outputMiddle.Append(cs.Stroke);
             _outputMiddle.Append(cs.StrokeWidth);
             _outputMiddle.AppendLine("    ctx.closePath();");
-            _outputMiddle.AppendLine("    ctx.stroke();");
+            if (cs.Stroke != null) _outputMiddle.AppendLine("    ctx.stroke();");
         }
 
         /// <summary>
@@ -805,7 +809,7 @@ namespace CanvasChanger
             // ↓戻ってきてしまうため
             if (isPolygon) _outputMiddle.AppendLine("    ctx.closePath();");
             // ↓fill()で描画されてしまうのを修正
-            _outputMiddle.AppendLine("    ctx.stroke();");
+            if (cs.Stroke != null) _outputMiddle.AppendLine("    ctx.stroke();");
         }
 
         /// <summary>
@@ -865,7 +869,7 @@ namespace CanvasChanger
             _outputMiddle.Append(cs.Stroke);
             _outputMiddle.Append(cs.StrokeWidth);
             // ↓fill()で描画されてしまうのを修正
-            _outputMiddle.AppendLine("    ctx.stroke();");
+            if (cs.Stroke != null) _outputMiddle.AppendLine("    ctx.stroke();");
         }
 
         /// <summary>
@@ -1105,7 +1109,7 @@ namespace CanvasChanger
             // ↓closePath()を書かないと戻ってきてしまうため
             if (isClosePath) _outputMiddle.AppendLine("    ctx.closePath();");
             // ↓fill()で描画されてしまうのを修正
-            _outputMiddle.AppendLine("    ctx.stroke();");
+            if (cs.Stroke != null) _outputMiddle.AppendLine("    ctx.stroke();");
         }
         #endregion
 
@@ -1118,6 +1122,10 @@ namespace CanvasChanger
         {
             x = 0.0;
             y = 0.0;
+
+            // After a segment that is not a curve, the first control point is the current point.
+            KeyValuePair<double, double> last = pre_dicCoordinateVal[pre_dicCoordinateVal.Count - 1];
+            if (pre_dicCoordinateVal.Count < 3) { x = last.Key; y = last.Value; return; }
 
             double pre2X = pre_dicCoordinateVal[1].Key;
             double pre2Y = pre_dicCoordinateVal[1].Value;
@@ -1154,7 +1162,7 @@ namespace CanvasChanger
         {
             StringBuilder builder = new StringBuilder();
 
-            if (readerValue != "none")
+            if (readerValue.Trim() != "none")
             {
                 string startsWith = "url(#";
                 if (readerValue.IndexOf(startsWith) == 0)
@@ -1172,10 +1180,11 @@ namespace CanvasChanger
         }
 
         /// <summary>
-        /// The value is always written as a quoted string, even for "none".
+        /// "none" gives null, so the shape is not stroked. Any other value is a quoted color.
         /// </summary>
         private string CreateStroke(string readerValue)
         {
+            if (readerValue.Trim() == "none") return null;
             return "    ctx.strokeStyle = \"" + EscapeScriptString(readerValue) + "\";" + Environment.NewLine;
         }
 

@@ -25,11 +25,12 @@ namespace CanvasChanger.Tests
         [Theory]
         [InlineData("M10,20 L30,40 H50 V60 C1,2 3,4 5,6 S7,8 9,10",
             "ctx.moveTo(10,20);", "ctx.lineTo(30,40);", "ctx.lineTo(50,40);", "ctx.lineTo(50,60);",
-            "ctx.bezierCurveTo(1,2,3,4,5,6);", "ctx.bezierCurveTo(7,8,7,8,9,10);", "ctx.stroke();")]
+            "ctx.bezierCurveTo(1,2,3,4,5,6);", "ctx.bezierCurveTo(7,8,7,8,9,10);")]
         [InlineData("m10,20 5,5 h10 v-5 c1,2 3,4 5,6 s7,8 9,10 z",
             "ctx.moveTo(10,20);", "ctx.lineTo(15,25);", "ctx.lineTo(25,25);", "ctx.lineTo(25,20);",
-            "ctx.bezierCurveTo(26,22,28,24,30,26);", "ctx.bezierCurveTo(32,28,37,34,39,36);", "ctx.closePath();", "ctx.stroke();")]
-        [InlineData("M10,10 L20,20", "ctx.moveTo(10,10);", "ctx.lineTo(20,20);", "ctx.stroke();")]
+            "ctx.bezierCurveTo(26,22,28,24,30,26);", "ctx.bezierCurveTo(32,28,37,34,39,36);", "ctx.closePath();")]
+        [InlineData("M10,10 L20,20", "ctx.moveTo(10,10);", "ctx.lineTo(20,20);")]
+        [InlineData("M10,20 L30,40 s1,1 2,2", "ctx.moveTo(10,20);", "ctx.lineTo(30,40);", "ctx.bezierCurveTo(30,40,31,41,32,42);")]
         public void PathCommands(string d, params string[] expected)
         {
             Assert.Contains("ctx.beginPath();\n    " + string.Join("\n    ", expected) + "\n}", Html("<path d=\"" + d + "\"/>"));
@@ -42,18 +43,19 @@ namespace CanvasChanger.Tests
 
             Assert.Empty(run.MessageTitles);
             Assert.Equal("path data にコマンド m または M がありません。", run.Log.Trim());
-            Assert.Contains("ctx.beginPath();\n    ctx.stroke();\n    ctx.beginPath();\n    ctx.arc(1,2,3,", run.Html);
+            Assert.Contains("ctx.beginPath();\n    ctx.beginPath();\n    ctx.arc(1,2,3,", run.Html);
         }
 
         [Theory]
         [InlineData("fill=\"red\" style=\"fill:blue;stroke-width:4\" stroke-width=\"5\"",
             "ctx.fillStyle = \"blue\";", "ctx.fill();", "ctx.lineWidth = \"5\";")]
         [InlineData("style=\"fill:red; stroke:blue; stroke-width:2\"",
-            "ctx.fillStyle = \"red\";", "ctx.fill();", "ctx.strokeStyle = \"blue\";", "ctx.lineWidth = \"2\";")]
-        [InlineData("stroke=\"red\" style=\"fill:none;stroke:green\"", "ctx.strokeStyle = \"green\";")]
+            "ctx.fillStyle = \"red\";", "ctx.fill();", "ctx.strokeStyle = \"blue\";", "ctx.lineWidth = \"2\";", "ctx.stroke();")]
+        [InlineData("stroke=\"red\" style=\"fill:none;stroke:green\"", "ctx.strokeStyle = \"green\";", "ctx.stroke();")]
+        [InlineData("stroke=\"red\" stroke-width=\"2\" style=\"fill: none; stroke: none\"", "ctx.lineWidth = \"2\";")]
         public void StyleAgainstAttributes(string attributes, params string[] expected)
         {
-            Assert.Contains("Math.PI*2,false);\n    " + string.Join("\n    ", expected) + "\n    ctx.stroke();",
+            Assert.Contains("Math.PI*2,false);\n    " + string.Join("\n    ", expected) + "\n}",
                 Html("<circle cx=\"1\" cy=\"2\" r=\"3\" " + attributes + "/>"));
         }
 
