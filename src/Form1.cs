@@ -73,11 +73,11 @@ namespace CanvasChanger
 
         #region プライベートフィールド
         /// <summary>
-        /// Zero until an svg element sets it. If the file has no width, the canvas is written with
-        /// width 0.
+        /// The default size until an svg element sets it. If the file has no width, the canvas is
+        /// written with the default width, 900 plus 100.
         /// </summary>
-        private double _svgWidth = 0.0;
-        private double _svgHeight = 0.0;
+        private double _svgWidth = CANVAS_DEFAULT_WIDTH + 100.0;
+        private double _svgHeight = CANVAS_DEFAULT_HEIGHT + 100.0;
         /// <summary>
         /// Rebuilt on every read of OutputTop and OutputBottom, so these fields only cache the last
         /// build.
@@ -276,8 +276,8 @@ namespace CanvasChanger
                 _outputMiddle = new StringBuilder();
                 _svgVerify = new StringBuilder();
                 _ellipseCount = 0;
-                _svgWidth = 0.0;
-                _svgHeight = 0.0;
+                _svgWidth = CANVAS_DEFAULT_WIDTH + 100.0;
+                _svgHeight = CANVAS_DEFAULT_HEIGHT + 100.0;
                 _gradient = Gradient.None;
                 _tmpGradientId = string.Empty;
                 _tmpGradientVal = new StringBuilder();

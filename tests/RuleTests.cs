@@ -100,7 +100,7 @@ namespace CanvasChanger.Tests
 
             Assert.Equal(new[] { "変換エラー" }, run.MessageTitles);
             Assert.DoesNotContain("createLinearGradient", run.Html);
-            Assert.Contains("width=\"0\" height=\"0\"></canvas>", run.Html);
+            Assert.Contains("width=\"1000\" height=\"1000\"></canvas>", run.Html);
         }
 
         [Fact]
