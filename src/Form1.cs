@@ -173,7 +173,7 @@ namespace CanvasChanger
         {
             richTxtOutputPath.Text = string.Empty;
             lblExplain.Text = "変換されたhtmlファイルが以下のディレクトリに出力されます。";
-            string outputFile = string.Empty;    //出力ファイル
+            string svgFile = string.Empty;    //取込ファイル
 
             // 取込ファイルの選択ダイアログ設定
             this.openFileDialog.FileName = string.Empty;
@@ -183,7 +183,7 @@ namespace CanvasChanger
             DialogResult ret = this.openFileDialog.ShowDialog();
             if (ret == DialogResult.OK)
             {
-                outputFile = openFileDialog.FileName;
+                svgFile = openFileDialog.FileName;
             }
             else
             {
@@ -194,7 +194,7 @@ namespace CanvasChanger
             try
             {
                 // SVG変換
-                svgReader = new XmlTextReader(GetSvgStream(outputFile));
+                svgReader = new XmlTextReader(GetSvgStream(svgFile));
                 // DTD processing is prohibited, so a document with a DOCTYPE throws. That error is
                 // shown as a conversion error.
                 svgReader.DtdProcessing = DtdProcessing.Prohibit;
@@ -1117,20 +1117,20 @@ namespace CanvasChanger
         /// <summary>
         /// SVGのs,Sコマンドは直前のコマンドからQ（制御点）を割り出す必要があるため、ここで行う
         /// </summary>
-        /// <param name="pre_dicCoordinateVal">直前のコマンドの終点</param>
-        private void GetSFirstCoordinate(List<KeyValuePair<double, double>> pre_dicCoordinateVal, out double x, out double y)
+        /// <param name="lstPreCoordinate">直前のコマンドの終点</param>
+        private void GetSFirstCoordinate(List<KeyValuePair<double, double>> lstPreCoordinate, out double x, out double y)
         {
             x = 0.0;
             y = 0.0;
 
             // After a segment that is not a curve, the first control point is the current point.
-            KeyValuePair<double, double> last = pre_dicCoordinateVal[pre_dicCoordinateVal.Count - 1];
-            if (pre_dicCoordinateVal.Count < 3) { x = last.Key; y = last.Value; return; }
+            KeyValuePair<double, double> last = lstPreCoordinate[lstPreCoordinate.Count - 1];
+            if (lstPreCoordinate.Count < 3) { x = last.Key; y = last.Value; return; }
 
-            double pre2X = pre_dicCoordinateVal[1].Key;
-            double pre2Y = pre_dicCoordinateVal[1].Value;
-            double preX = pre_dicCoordinateVal[2].Key;
-            double preY = pre_dicCoordinateVal[2].Value;
+            double pre2X = lstPreCoordinate[1].Key;
+            double pre2Y = lstPreCoordinate[1].Value;
+            double preX = lstPreCoordinate[2].Key;
+            double preY = lstPreCoordinate[2].Value;
             
             // X
             if (pre2X < preX)
@@ -1261,10 +1261,10 @@ namespace CanvasChanger
             string executablePath = Application.ExecutablePath;
             string executableName = Path.GetFileName(executablePath);
             // The output folder sits beside the executable and is created on first use.
-            string moveDir = executablePath.Substring(0, executablePath.Length - executableName.Length) + OUTPUT_FOLDER_NAME;
-            if (!Directory.Exists(moveDir))
+            string outputDir = executablePath.Substring(0, executablePath.Length - executableName.Length) + OUTPUT_FOLDER_NAME;
+            if (!Directory.Exists(outputDir))
             {
-                Directory.CreateDirectory(moveDir);
+                Directory.CreateDirectory(outputDir);
             }
             // The millisecond timestamp makes each run's name unique and pairs the html with its
             // log of the same name.
@@ -1272,17 +1272,17 @@ namespace CanvasChanger
             string exportFileName = "canvas_" + exportFileNameTime + ".html";
             // Opened in append mode, so a file with the same name gets the new content added after
             // it.
-            StreamWriter canvasWriter = new StreamWriter(moveDir + "\\" + exportFileName, true, System.Text.Encoding.GetEncoding("utf-8"));
+            StreamWriter canvasWriter = new StreamWriter(outputDir + "\\" + exportFileName, true, System.Text.Encoding.GetEncoding("utf-8"));
             // OutputBottom is read here, after parsing, so the canvas gets the final svg size.
             canvasWriter.Write(this.OutputTop.ToString() + this._outputMiddle.ToString() + this.OutputBottom.ToString());
             canvasWriter.Close();
             lblExplain.Text = "変換されたhtmlファイルが以下のディレクトリに出力されました。";
-            richTxtOutputPath.Text = moveDir + "\\" + exportFileName;
+            richTxtOutputPath.Text = outputDir + "\\" + exportFileName;
 
             if (this._svgVerify.Length > 0)
             {
                 string verifyFileName = "svg_verify_" + exportFileNameTime + ".txt";
-                StreamWriter verifyWriter = new StreamWriter(moveDir + "\\" + verifyFileName, true, System.Text.Encoding.GetEncoding("utf-8"));
+                StreamWriter verifyWriter = new StreamWriter(outputDir + "\\" + verifyFileName, true, System.Text.Encoding.GetEncoding("utf-8"));
                 verifyWriter.Write(_svgVerify.ToString());
                 verifyWriter.Close();
             }
