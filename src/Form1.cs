@@ -1006,8 +1006,7 @@ namespace CanvasChanger
                                     break;
                                 case "h":
                                     nowX = preX + testVal;
-                                    KeyValuePair<double, double> preH = lstPreCoordinate[lstPreCoordinate.Count - 1];
-                                    nowY = preH.Value;
+                                    nowY = lstPreCoordinate[lstPreCoordinate.Count - 1].Value;
                                     // H and V need only one number. Setting isLine to false makes
                                     // this number complete a point at once. The other coordinate
                                     // comes from the last point of the previous segment.
@@ -1015,13 +1014,11 @@ namespace CanvasChanger
                                     break;
                                 case "H":
                                     nowX = testVal;
-                                    KeyValuePair<double, double> preH2 = lstPreCoordinate[lstPreCoordinate.Count - 1];
-                                    nowY = preH2.Value;
+                                    nowY = lstPreCoordinate[lstPreCoordinate.Count - 1].Value;
                                     isLine = false;
                                     break;
                                 case "v":
-                                    KeyValuePair<double, double> preV = lstPreCoordinate[lstPreCoordinate.Count - 1];
-                                    nowX = preV.Key;
+                                    nowX = lstPreCoordinate[lstPreCoordinate.Count - 1].Key;
                                     nowY = preY + testVal;
                                     isLine = false;
                                     break;
