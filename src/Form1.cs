@@ -560,10 +560,10 @@ namespace CanvasChanger
                     case "y":
                         y = reader.Value;
                         break;
-                    case "width":
+                    case SvgAttribute.WIDTH:
                         width = reader.Value;
                         break;
-                    case "height":
+                    case SvgAttribute.HEIGHT:
                         height = reader.Value;
                         break;
                     case SvgAttribute.FILL:
@@ -591,7 +591,7 @@ namespace CanvasChanger
             if (!double.TryParse(height, out testVal)) { _svgVerify.AppendLine("rect の height が数値ではありません。height=" + height); height = "0"; }
 
             // rectメソッドではfill()で描画されてしまうため、下記のようなパスを作成する
-            _outputMiddle.AppendLine("    ctx.beginPath();");
+            _outputMiddle.AppendLine(CanvasMethod.BEGIN_PATH);
             _outputMiddle.AppendLine("    ctx.moveTo(" + x + "," + y + ");");
             // double.Parse here is covered by the TryParse checks above, which replace any invalid
             // value with "0".
@@ -606,8 +606,8 @@ namespace CanvasChanger
             _outputMiddle.Append(cs.Stroke);
             _outputMiddle.Append(cs.StrokeWidth);
             // ↓fill()で描画されてしまうのを修正
-            _outputMiddle.AppendLine("    ctx.closePath();");
-            if (cs.Stroke != null) _outputMiddle.AppendLine("    ctx.stroke();");
+            _outputMiddle.AppendLine(CanvasMethod.CLOSE_PATH);
+            if (cs.Stroke != null) _outputMiddle.AppendLine(CanvasMethod.STROKE);
         }
 
         /// <summary>
@@ -658,12 +658,12 @@ namespace CanvasChanger
             if (!double.TryParse(cy, out testVal)) { _svgVerify.AppendLine("circle の cy が数値ではありません。cy=" + cy); cy = "0"; }
             if (!double.TryParse(r, out testVal)) { _svgVerify.AppendLine("circle の r が数値ではありません。r=" + r); r = "0"; }
 
-            _outputMiddle.AppendLine("    ctx.beginPath();");
+            _outputMiddle.AppendLine(CanvasMethod.BEGIN_PATH);
             _outputMiddle.AppendLine("    ctx.arc(" + cx + "," + cy + "," + r + ",0,Math.PI*2,false);");
             _outputMiddle.Append(cs.Fill);
             _outputMiddle.Append(cs.Stroke);
             _outputMiddle.Append(cs.StrokeWidth);
-            if (cs.Stroke != null) _outputMiddle.AppendLine("    ctx.stroke();");
+            if (cs.Stroke != null) _outputMiddle.AppendLine(CanvasMethod.STROKE);
         }
 
         /// <summary>
@@ -721,7 +721,7 @@ namespace CanvasChanger
             if (!double.TryParse(rx, out testVal)) { _svgVerify.AppendLine("ellipse の rx が数値ではありません。rx=" + rx); rx = "0"; }
             if (!double.TryParse(ry, out testVal)) { _svgVerify.AppendLine("ellipse の ry が数値ではありません。ry=" + ry); ry = "0"; }
 
-            _outputMiddle.AppendLine("    ctx.beginPath();");
+            _outputMiddle.AppendLine(CanvasMethod.BEGIN_PATH);
             // cx, rx and the other values are placed straight into the script text. They have
             // already passed the number check, so only numeric text gets here.
             _outputMiddle.AppendLine(string.Format(@"{0}var xVal{1} = " + cx + " + Math.cos(0) * " + rx + ";", IDT, _ellipseCount));
@@ -735,8 +735,8 @@ namespace CanvasChanger
             _outputMiddle.Append(cs.Fill);
             _outputMiddle.Append(cs.Stroke);
             _outputMiddle.Append(cs.StrokeWidth);
-            _outputMiddle.AppendLine("    ctx.closePath();");
-            if (cs.Stroke != null) _outputMiddle.AppendLine("    ctx.stroke();");
+            _outputMiddle.AppendLine(CanvasMethod.CLOSE_PATH);
+            if (cs.Stroke != null) _outputMiddle.AppendLine(CanvasMethod.STROKE);
         }
 
         /// <summary>
@@ -801,15 +801,15 @@ namespace CanvasChanger
                 }
             }
 
-            _outputMiddle.AppendLine("    ctx.beginPath();");
+            _outputMiddle.AppendLine(CanvasMethod.BEGIN_PATH);
             _outputMiddle.Append(builder.ToString());
             _outputMiddle.Append(cs.Fill);
             _outputMiddle.Append(cs.Stroke);
             _outputMiddle.Append(cs.StrokeWidth);
             // ↓戻ってきてしまうため
-            if (isPolygon) _outputMiddle.AppendLine("    ctx.closePath();");
+            if (isPolygon) _outputMiddle.AppendLine(CanvasMethod.CLOSE_PATH);
             // ↓fill()で描画されてしまうのを修正
-            if (cs.Stroke != null) _outputMiddle.AppendLine("    ctx.stroke();");
+            if (cs.Stroke != null) _outputMiddle.AppendLine(CanvasMethod.STROKE);
         }
 
         /// <summary>
@@ -862,14 +862,14 @@ namespace CanvasChanger
             if (!double.TryParse(y2, out testVal)) { _svgVerify.AppendLine("line の y2 が数値ではありません。y2=" + y2); y2 = "0"; }
             
             // ↓strokeだけでは描けない状態
-            _outputMiddle.AppendLine("    ctx.beginPath();");
+            _outputMiddle.AppendLine(CanvasMethod.BEGIN_PATH);
             _outputMiddle.AppendLine("    ctx.moveTo(" + x1 + "," + y1 + ");");
             _outputMiddle.AppendLine("    ctx.lineTo(" + x2 + "," + y2 + ");");
 
             _outputMiddle.Append(cs.Stroke);
             _outputMiddle.Append(cs.StrokeWidth);
             // ↓fill()で描画されてしまうのを修正
-            if (cs.Stroke != null) _outputMiddle.AppendLine("    ctx.stroke();");
+            if (cs.Stroke != null) _outputMiddle.AppendLine(CanvasMethod.STROKE);
         }
 
         /// <summary>
@@ -1098,15 +1098,15 @@ namespace CanvasChanger
                 }
             }
 
-            _outputMiddle.AppendLine("    ctx.beginPath();");
+            _outputMiddle.AppendLine(CanvasMethod.BEGIN_PATH);
             _outputMiddle.Append(builder.ToString());
             _outputMiddle.Append(cs.Fill);
             _outputMiddle.Append(cs.Stroke);
             _outputMiddle.Append(cs.StrokeWidth);
             // ↓closePath()を書かないと戻ってきてしまうため
-            if (isClosePath) _outputMiddle.AppendLine("    ctx.closePath();");
+            if (isClosePath) _outputMiddle.AppendLine(CanvasMethod.CLOSE_PATH);
             // ↓fill()で描画されてしまうのを修正
-            if (cs.Stroke != null) _outputMiddle.AppendLine("    ctx.stroke();");
+            if (cs.Stroke != null) _outputMiddle.AppendLine(CanvasMethod.STROKE);
         }
         #endregion
 
