@@ -948,7 +948,7 @@ namespace CanvasChanger
                         double preY = double.Parse(firstCoordinate[1]);
                         double nowX = 0.0;
                         double nowY = 0.0;
-                        bool isLine = true;
+                        bool isXCoordinate = true;
                         // lstQCoordinate collects the points of the current curve. Three points
                         // give control 1, control 2 and the end point. lstPreCoordinate keeps the
                         // points of the last segment, which S/s reflection and H/V need.
@@ -970,14 +970,14 @@ namespace CanvasChanger
                             switch (nowCommand)
                             {
                                 case "c": case "l":
-                                    // While isLine is true the number is an x, otherwise it is a
-                                    // y. For c and l, both are offset from preX and preY, the
+                                    // While isXCoordinate is true the number is an x, otherwise it
+                                    // is a y. For c and l, both are offset from preX and preY, the
                                     // start of the current segment, which is not moved until the
                                     // segment is finished.
-                                    if (isLine) nowX = preX + testVal; else nowY = preY + testVal;
+                                    if (isXCoordinate) nowX = preX + testVal; else nowY = preY + testVal;
                                     break;
                                 case "C": case "L":
-                                    if (isLine) nowX = testVal; else nowY = testVal;
+                                    if (isXCoordinate) nowX = testVal; else nowY = testVal;
                                     break;
                                 case "s":
                                     // Before the first S point is added, the reflected control
@@ -991,7 +991,7 @@ namespace CanvasChanger
                                         lstQCoordinate.Add(new KeyValuePair<double, double>(prevX, prevY));
                                     }
 
-                                    if (isLine) nowX = preX + testVal; else nowY = preY + testVal;
+                                    if (isXCoordinate) nowX = preX + testVal; else nowY = preY + testVal;
                                     break;
                                 case "S":
                                     if (lstQCoordinate.Count <= 0)
@@ -1002,30 +1002,30 @@ namespace CanvasChanger
                                         lstQCoordinate.Add(new KeyValuePair<double, double>(prevX, prevY));
                                     }
                                     
-                                    if (isLine) nowX = testVal; else nowY = testVal;
+                                    if (isXCoordinate) nowX = testVal; else nowY = testVal;
                                     break;
                                 case "h":
                                     nowX = preX + testVal;
                                     nowY = lstPreCoordinate[lstPreCoordinate.Count - 1].Value;
-                                    // H and V need only one number. Setting isLine to false makes
-                                    // this number complete a point at once. The other coordinate
+                                    // H and V need only one number. Setting isXCoordinate to false
+                                    // makes this number complete a point at once. The other coordinate
                                     // comes from the last point of the previous segment.
-                                    isLine = false;
+                                    isXCoordinate = false;
                                     break;
                                 case "H":
                                     nowX = testVal;
                                     nowY = lstPreCoordinate[lstPreCoordinate.Count - 1].Value;
-                                    isLine = false;
+                                    isXCoordinate = false;
                                     break;
                                 case "v":
                                     nowX = lstPreCoordinate[lstPreCoordinate.Count - 1].Key;
                                     nowY = preY + testVal;
-                                    isLine = false;
+                                    isXCoordinate = false;
                                     break;
                                 case "V":
                                     nowX = lstPreCoordinate[lstPreCoordinate.Count - 1].Key;
                                     nowY = testVal;
-                                    isLine = false;
+                                    isXCoordinate = false;
                                     break;
                                 default:
                                     _svgVerify.AppendLine("path data に \"c\" \"C\" \"s\" \"S\" \"l\" \"L\" \"h\" \"H\" \"v\" \"V\" 以外のコマンドがあります。");
@@ -1033,9 +1033,9 @@ namespace CanvasChanger
                             }
 
                             // X座標を取得した段階では、Y座標を待つ
-                            if (isLine)
+                            if (isXCoordinate)
                             {
-                                isLine = false;
+                                isXCoordinate = false;
                                 continue;
                             }
 
@@ -1050,7 +1050,7 @@ namespace CanvasChanger
 
                                 preX = nowX;
                                 preY = nowY;
-                                isLine = true;
+                                isXCoordinate = true;
                                 continue;
                             }
 
@@ -1078,7 +1078,7 @@ namespace CanvasChanger
                             }
 
                             // The next number starts a new x.
-                            isLine = true;
+                            isXCoordinate = true;
                         }
                         break;
                     case SvgAttribute.FILL:
